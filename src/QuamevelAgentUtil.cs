@@ -206,11 +206,19 @@ namespace Zalvinor.Quamevel.Agent
         }
 
         /// <summary>
+        /// 에이전트 프로그램 경로 (QuamevelAgent.exe 옆의 <AgentName>.exe)
+        /// </summary>
+        private static string AgentPath(string agentName)
+        {
+            return Path.Combine(AgentFolder, agentName + ".exe");
+        }
+
+        /// <summary>
         /// 에이전트 프로그램 설치 여부
         /// </summary>
         public static bool AgentExists(string agentName)
         {
-            return File.Exists(Path.Combine(AgentFolder, agentName + ".exe"));
+            return File.Exists(AgentPath(agentName));
         }
 
         /// <summary>
@@ -224,7 +232,7 @@ namespace Zalvinor.Quamevel.Agent
 
             if (Process.GetProcessesByName(agentName).Length == 0)
             {
-                Process.Start(Path.Combine(AgentFolder, agentName + ".exe"));
+                Process.Start(AgentPath(agentName));
             }
             return true;
         }
@@ -280,7 +288,7 @@ namespace Zalvinor.Quamevel.Agent
         /// </summary>
         public static void ExecuteUpdater(string webPortalURL, string agentName, string tokenID)
         {
-            Process.Start(Path.Combine(AgentFolder, "QuamevelUpdater.exe"), string.Format("\"{0}\" \"{1}\" \"{2}\"", webPortalURL, agentName, tokenID));
+            Process.Start(AgentPath("QuamevelUpdater"), string.Format("\"{0}\" \"{1}\" \"{2}\"", webPortalURL, agentName, tokenID));
         }
     }
 }
