@@ -80,8 +80,9 @@ namespace Zalvinor.Quamevel.Log
                 if (logFolderPath == null)
                     return;
 
-                string filePath = Path.Combine(logFolderPath, string.Format("{0}_{1:yyyyMMdd}.log", loggerName, DateTime.Now));
-                string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2} - {3}{4}", DateTime.Now, level, type.Name, message, Environment.NewLine);
+                DateTime now = DateTime.Now;
+                string filePath = Path.Combine(logFolderPath, string.Format("{0}_{1:yyyyMMdd}.log", loggerName, now));
+                string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2} - {3}{4}", now, level, type.Name, message, Environment.NewLine);
                 File.AppendAllText(filePath, line, Encoding.UTF8);
             }
         }
