@@ -122,14 +122,14 @@ namespace Zalvinor.Quamevel.Agent
                 QuamevelAgentUtil.ProcessKillByName("ctfmon");
 
                 System.Threading.Thread.Sleep(1000);
-                Process.Start(@"C:\Windows\System32\ctfmon.exe");
+                Process.Start(string.Format(@"{0}:\Windows\System32\ctfmon.exe", QuamevelAgentUtil.systemDrive));
                 QuamevelLog.LogWrite(classType, QuamevelLog.Level.Info, "ctfmon 프로세스 다시 실행 완료");
 
                 QuamevelAgentUtil.InBoundRole();
 
                 //클라이언트 사용자 레지스트리에 에이전트 실행가능하게  쓰기
                 QuamevelAgentUtil.RegistryWrite(QuamevelAgentUtil.RegistryBasicKey.LOCAL_MACHINE, "SOFTWARE\\Classes\\QuamevelAgent", "URL protocol", "", RegistryValueKind.String);
-                QuamevelAgentUtil.RegistryWrite(QuamevelAgentUtil.RegistryBasicKey.LOCAL_MACHINE, "SOFTWARE\\Classes\\QuamevelAgent\\shell\\open\\command", "", "\"C:\\Zalvinor\\Quamevel\\QuamevelAgent.exe\" \"%1\"", RegistryValueKind.String);
+                QuamevelAgentUtil.RegistryWrite(QuamevelAgentUtil.RegistryBasicKey.LOCAL_MACHINE, "SOFTWARE\\Classes\\QuamevelAgent\\shell\\open\\command", "", string.Format("\"{0}:\\Zalvinor\\Quamevel\\QuamevelAgent.exe\" \"%1\"", QuamevelAgentUtil.systemDrive), RegistryValueKind.String);
             }
             catch (Exception e)
             {
@@ -436,7 +436,7 @@ namespace Zalvinor.Quamevel.Agent
 
 
                     default:
-                        break;
+                        return;
                 }
                 minionAgentDic.Add(minionAgentName, port);
             }            
