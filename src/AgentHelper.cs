@@ -10,7 +10,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Principal;
 using System.Text;
 using System.Web;
 using static Zalvinor.Quamevel.Agent.Classes;
@@ -322,7 +321,7 @@ namespace Zalvinor.Quamevel.Agent
                         case "EnableHE":
                             if (stringParamObj.Property("AgentName").Value.ToString().Equals(WEHAGOAGENT, StringComparison.CurrentCultureIgnoreCase))
                             {
-                                QuamevelLog.LogWrite(classType, QuamevelLog.Level.Info, string.Format("ActiveHE 실행"));
+                                QuamevelLog.LogWrite(classType, QuamevelLog.Level.Info, "ActiveHE 실행");
                                 File.AppendAllText(string.Format(@"{0}:\Windows\System32\drivers\etc\hosts", QuamevelAgentUtil.systemDrive), "\r\n10.105.2.50 dev.api.service.example");
                                 retValue = QuamevelAgentUtil.resultData("0000", true.ToString());
                             }
@@ -334,7 +333,7 @@ namespace Zalvinor.Quamevel.Agent
                         case "DisableHE":
                             if (stringParamObj.Property("AgentName").Value.ToString().Equals(WEHAGOAGENT, StringComparison.CurrentCultureIgnoreCase))
                             {
-                                QuamevelLog.LogWrite(classType, QuamevelLog.Level.Info, string.Format("DeactiveHE 실행"));
+                                QuamevelLog.LogWrite(classType, QuamevelLog.Level.Info, "DeactiveHE 실행");
                                 string[] hosts = File.ReadAllLines(string.Format(@"{0}:\Windows\System32\drivers\etc\hosts", QuamevelAgentUtil.systemDrive));
                                 StringBuilder newHosts = new StringBuilder();
                                 foreach (string host in hosts)
@@ -394,7 +393,7 @@ namespace Zalvinor.Quamevel.Agent
 
         private void SetMinionAgent(string minionAgentName)
         {
-            if (!minionAgentDic.ContainsKey((minionAgentName)))
+            if (!minionAgentDic.ContainsKey(minionAgentName))
             {
                 int port = 0;
                 switch (minionAgentName)

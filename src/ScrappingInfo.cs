@@ -1,5 +1,3 @@
-using static Zalvinor.Quamevel.Agent.Classes;
-
 namespace Zalvinor.Quamevel.Agent
 {
     /// <summary>
