@@ -124,7 +124,7 @@ namespace Zalvinor.Quamevel.Agent
                 Process.Start(string.Format(@"{0}:\Windows\System32\ctfmon.exe", QuamevelAgentUtil.systemDrive));
                 QuamevelLog.LogWrite(classType, QuamevelLog.Level.Info, "ctfmon 프로세스 다시 실행 완료");
 
-                QuamevelAgentUtil.InBoundRole();
+                QuamevelAgentUtil.InBoundRule();
 
                 //클라이언트 사용자 레지스트리에 에이전트 실행가능하게  쓰기
                 QuamevelAgentUtil.RegistryWrite(QuamevelAgentUtil.RegistryBasicKey.LOCAL_MACHINE, "SOFTWARE\\Classes\\QuamevelAgent", "URL protocol", "", RegistryValueKind.String);

@@ -116,7 +116,7 @@ namespace Zalvinor.Quamevel.Agent
         /// <summary>
         /// 에이전트 포트 인바운드 방화벽 규칙 추가 (이미 있으면 그대로 둠)
         /// </summary>
-        public static void InBoundRole()
+        public static void InBoundRule()
         {
             if (RunNetsh("advfirewall firewall show rule name=\"QuamevelAgent\"") != 0)
             {
